@@ -714,7 +714,7 @@ public partial class Block : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
 
     private Tile SpawnedFrom = null;
 
-    public void Initialize(Point p, Tile_Spawner _SpawnedFrom)
+    public void Initialize(Point p, Tile_Spawner _SpawnedFrom = null)
     {
         Initialize_Common(p, Block_List.Get(_SpawnedFrom));
         SpawnedFrom = _SpawnedFrom;
@@ -850,6 +850,10 @@ public partial class Block : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
             }
         }
     }
+
+    public int getURID() {
+        return GetInstanceID();
+    } //getURID;
 
     public void ActivateBlock() {
         switch (eType)

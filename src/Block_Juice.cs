@@ -67,8 +67,8 @@ public class Block_Juice : MonoBehaviour
             case Block.State.Falling:
                 isFalling = true;
                 break;
-            case Block.State.BreakingStage1:
-            case Block.State.BreakingStage2:
+            case Block.State.Breaking_Stage1:
+            case Block.State.Breaking_Stage2:
             case Block.State.Destroyed:
                 // Breaking or destroyed blocks count as landed so a squash never starts while they
                 // disappear.

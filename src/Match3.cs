@@ -89,6 +89,8 @@ public class Match3 : MonoBehaviour
     public GameObject tileSlot_Blocker;
 
     public Tile[,] board;
+    // The tiles the player touched, for highlighting: the picked tile and its target.
+    public Tile[] TileHighlightEmptyTile = new Tile[2];
     /// <summary>
     /// This default layout is replaced in Start before the board is built. width and height always
     /// read from whichever layout is current.
@@ -1310,7 +1312,7 @@ public class Match3 : MonoBehaviour
                 if (oTileSource.eTileType != Tile.TileType.Standard) continue;
                 oGemListMasterIndexes = new List<int>();
                 //Create a List<> of every piece, then remove a connected match's piece in the for loop below. If none are left to randomize through, throw and exception.
-                for (int i = 0; i < pieces.Length; i++) oGemListMasterIndexes.Add(i + 1);
+                for (int i = 0; i < pieces.Length; i++) oGemListMasterIndexes.Add(i);
 
 
                 oMatchGroups = new Tile_Match_Master();
@@ -1353,7 +1355,7 @@ public class Match3 : MonoBehaviour
         if (tile.blockOnTile == null) return;
         ResetPiece(tile.blockOnTile);
     }
-    public void MoveVisualOfPiece(Block b, Vector2? v)
+    public void MoveVisualOfPiece(Block b, Vector2? v = null)
     {
         if (b == null) return;
         if (v == null)

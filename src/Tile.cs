@@ -226,7 +226,7 @@ public class Tile : MonoBehaviour
 
     //make the damage to this block, good or bad and let it clean itself up if it wants.
     public static void DamageBlockOnOffset(Tile SourceOfDamageTile, int xOffset, int yOffset,
-        float delayOfDamage,
+        float delayOfDamage = 0,
         DamageType eDamageType = DamageType.None)
     {
         //select that tile,
@@ -276,7 +276,7 @@ public class Tile : MonoBehaviour
                     ReceivingDamageTile.blockOnTile.Param = (int)Powerup_List.Line_Vertical_3;
                     break;
                 case Powerup_List.Line_Vertical_3:
-                    ReceivingDamageTile.blockOnTile.Param = (int)Powerup_List.Radial_Explode;
+                    ReceivingDamageTile.blockOnTile.Param = (int)Powerup_List.AoE_5;
                     break;
             }
         }
@@ -299,7 +299,7 @@ public class Tile : MonoBehaviour
                     ReceivingDamageTile.blockOnTile.Param = (int)Powerup_List.Line_Horizonal_3;
                     break;
                 case Powerup_List.Line_Horizonal_3:
-                    ReceivingDamageTile.blockOnTile.Param = (int)Powerup_List.Radial_Explode;
+                    ReceivingDamageTile.blockOnTile.Param = (int)Powerup_List.AoE_5;
                     break;
             }
         }
