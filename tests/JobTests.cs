@@ -18,8 +18,10 @@ public class JobTests
 
         string[] grid = scene.Grid();
         Assert.All(grid, row => Assert.DoesNotContain('-', row));
-        Assert.Equal(new string('s', grid[0].Count(c => c == 's')), string.Concat(grid[0].Where(c => c == 's')));
-        Assert.True(grid.Skip(1).All(row => row.Any(char.IsDigit)));
+        Assert.Contains('s', grid[0]);
+        foreach (Tile tile in Tiles(scene))
+            if (tile.eTileType == Tile.TileType.Standard) Assert.Contains(tile.img.sprite, scene.match3.tiles);
+            else if (tile.eTileType != Tile.TileType.FallThrough) Assert.Same(scene.match3.debug[0], tile.img.sprite);
         // Gameplay speeds replace the initialisation ones once the first fill has settled.
         Assert.Equal(GameRules.BlockDropSpeed.LiveSwaps, scene.rules.eBlockDropSpeed);
         Assert.Equal(900, GameRules.Gravity);

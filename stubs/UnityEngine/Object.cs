@@ -16,13 +16,13 @@ namespace UnityEngine
         public int GetInstanceID() { return instanceID; }
 
         /// <summary>
-        /// A new active object under parent whose components are fresh instances of the original's
-        /// types, with the values a prefab holds (an Image's sprite and colour) copied.
+        /// A new active object whose components are fresh instances of the original's types, with
+        /// the values a prefab holds (an Image's sprite and colour) copied. Nothing here reads the
+        /// parent, so it is not kept.
         /// </summary>
         public static GameObject Instantiate(GameObject original, Transform parent)
         {
             GameObject clone = new GameObject(original.name + "(Clone)");
-            clone.transform.parent = parent;
             foreach (Component c in original.components)
             {
                 Component copy = (Component)Activator.CreateInstance(c.GetType(), true);
@@ -110,7 +110,6 @@ namespace UnityEngine
 
     public class Transform : Component
     {
-        public Transform parent;
         public Vector3 localScale = Vector3.one;
         public Vector3 localPosition = Vector3.zero;
     }
