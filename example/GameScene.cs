@@ -81,7 +81,7 @@ public class GameScene
         }
     }
 
-    Block BlockAt(int x, int y)
+    public Block BlockAt(int x, int y)
     {
         Tile tile = match3.getTileAtPoint(x, y);
         return tile == null ? null : tile.blockOnTile;

@@ -71,7 +71,7 @@ public class JobTests
         GameScene scene = Start();
         scene.Gems(Lone, (1, 9), (2, 9), (3, 10));
         scene.Gems(Other, (3, 9));
-        Block[] matched = { scene.At(1, 9), scene.At(2, 9), scene.At(3, 10) };
+        Block[] matched = { scene.BlockAt(1, 9), scene.BlockAt(2, 9), scene.BlockAt(3, 10) };
         Block_Reference reference = new Block_Reference();
         reference.SetReference(matched[0]);
         Seen stage1 = Watch(() => matched.All(b => b.eState == Block.State.Breaking_Stage1));
@@ -94,14 +94,14 @@ public class JobTests
         GameScene scene = Start();
         scene.Gems(Other, (3, 9));
         scene.Gems(Third, (3, 10));
-        Block moved = scene.At(3, 10);
+        Block moved = scene.BlockAt(3, 10);
         Seen back = Watch(() => moved.eState == Block.State.SwappingBack);
 
         scene.Drag(3, 10, Point.up);
 
         Assert.True(back.seen);
-        Assert.Same(moved, scene.At(3, 10));
-        Assert.Equal(Other, scene.At(3, 9).Param);
+        Assert.Same(moved, scene.BlockAt(3, 10));
+        Assert.Equal(Other, scene.BlockAt(3, 9).Param);
     }
 
     [Fact]
@@ -119,11 +119,11 @@ public class JobTests
 
         foreach (var (x, y, direction) in refusals)
         {
-            Block picked = scene.At(x, y);
+            Block picked = scene.BlockAt(x, y);
             Seen swapped = Watch(() => picked.eState == Block.State.SwappingForward);
             scene.Drag(x, y, direction);
             Assert.False(swapped.seen);
-            Assert.Same(picked, scene.At(x, y));
+            Assert.Same(picked, scene.BlockAt(x, y));
         }
     }
 
@@ -133,7 +133,7 @@ public class JobTests
         GameScene scene = Start();
         scene.Gems(Lone, (1, 9), (2, 9), (4, 9), (3, 10));
         scene.Gems(Other, (3, 9));
-        Block players = scene.At(3, 10);
+        Block players = scene.BlockAt(3, 10);
 
         scene.Drag(3, 10, Point.up);
 
@@ -150,7 +150,7 @@ public class JobTests
         scene.PowerUp(3, 9, Powerup_List.Line_Vertical);
         Block triple = scene.PowerUp(3, 6, Powerup_List.Line_Vertical_3);
         scene.Gems(Third, (3, 11));
-        Block inColumn = scene.At(3, 11);
+        Block inColumn = scene.BlockAt(3, 11);
         Seen columnBroke = Watch(() => inColumn.eState == Block.State.Breaking_Stage1);
         Seen upgraded = Watch(() => triple.eType == Block.Type.PowerUp && triple.Param == (int)Powerup_List.AoE_5);
         Seen tripleFired = Watch(() => triple.eState == Block.State.Breaking_Stage1);
@@ -164,7 +164,7 @@ public class JobTests
         scene = Start();
         scene.PowerUp(3, 10, Powerup_List.DestroyAllOfColor);
         scene.Gems(Other, (3, 9), (1, 6), (6, 11));
-        Block far = scene.At(6, 11);
+        Block far = scene.BlockAt(6, 11);
         Seen farBroke = Watch(() => far.eState == Block.State.Breaking_Stage1);
         scene.Drag(3, 10, Point.up);
         Assert.True(farBroke.seen);
@@ -174,7 +174,7 @@ public class JobTests
         scene.PowerUp(3, 9, Powerup_List.Line_Vertical);
         scene.PowerUp(3, 10, Powerup_List.Line_Horizonal);
         scene.Gems(Third, (6, 9), (3, 6));
-        Block inRow = scene.At(6, 9), inCol = scene.At(3, 6);
+        Block inRow = scene.BlockAt(6, 9), inCol = scene.BlockAt(3, 6);
         Seen crossBroke = Watch(() => inRow.eState == Block.State.Breaking_Stage1 && inCol.eState == Block.State.Breaking_Stage1);
         scene.Drag(3, 10, Point.up);
         Assert.True(crossBroke.seen);
@@ -191,7 +191,7 @@ public class JobTests
         Assert.Equal(scene.match3.width * scene.match3.height, state["Level"]["Tiles"].Count());
         Assert.Equal(Tiles(scene).Count(t => t.blockOnTile != null), state["Level"]["Blocks"].Count());
         JToken block = state["Level"]["Blocks"].First(b => (int)b["Position"][0] == 3 && (int)b["Position"][1] == 9);
-        Assert.Equal(scene.At(3, 9).Param, (int)block["Param"]);
+        Assert.Equal(scene.BlockAt(3, 9).Param, (int)block["Param"]);
         Assert.Equal(2, state["Level"]["BlockList"].Count());
 
         scene.PowerUp(3, 9, Powerup_List.AoE_3);
@@ -208,8 +208,8 @@ public class JobTests
         string log = Log(() => scene.rules.LoadState(state));
 
         Assert.Contains("Paste Success", log);
-        Assert.Equal(Third, scene.At(3, 9).Param);
-        Assert.Same(scene.match3.pieces[Third], scene.At(3, 9).img.sprite);
+        Assert.Equal(Third, scene.BlockAt(3, 9).Param);
+        Assert.Same(scene.match3.pieces[Third], scene.BlockAt(3, 9).img.sprite);
     }
 
     [Fact]
@@ -218,7 +218,7 @@ public class JobTests
         GameScene scene = Start();
         scene.Gems(Lone, (1, 9), (2, 9), (3, 10));
         scene.Gems(Other, (3, 9));
-        Block_Juice above = scene.At(1, 8).GetComponent<Block_Juice>();
+        Block_Juice above = scene.BlockAt(1, 8).GetComponent<Block_Juice>();
         Seen squashed = Watch(() => above.landSqueezing);
         scene.Drag(3, 10, Point.up);
         scene.RunFrames(120);

@@ -33,23 +33,18 @@ static class Play
         return scene;
     }
 
-    public static Block At(this GameScene scene, int x, int y)
-    {
-        return scene.match3.getTileAtPoint(x, y).blockOnTile;
-    }
-
     public static void Gems(this GameScene scene, int param, params (int x, int y)[] tiles)
     {
         foreach (var t in tiles)
         {
-            scene.At(t.x, t.y).eType = Block.Type.Gem;
-            scene.At(t.x, t.y).Param = param;
+            scene.BlockAt(t.x, t.y).eType = Block.Type.Gem;
+            scene.BlockAt(t.x, t.y).Param = param;
         }
     }
 
     public static Block PowerUp(this GameScene scene, int x, int y, Powerup.Powerup_List power)
     {
-        Block block = scene.At(x, y);
+        Block block = scene.BlockAt(x, y);
         block.eType = Block.Type.PowerUp;
         block.Param = (int)power;
         return block;

@@ -101,7 +101,7 @@ public class RuleTests
 
         scene.RunUntilStable();
         scene.Click(3, 9);
-        Assert.Same(scene.At(3, 9), SwappingBlocks.currentSwap.LastMoving.referenceBlock);
+        Assert.Same(scene.BlockAt(3, 9), SwappingBlocks.currentSwap.LastMoving.referenceBlock);
     }
 
     [Fact]
@@ -167,7 +167,7 @@ public class RuleTests
         scene.Gems(Lone, shapes[shape]);
         scene.Gems(Lone, (3, 10));
         scene.Gems(Other, (3, 9));
-        Block players = scene.At(3, 10);
+        Block players = scene.BlockAt(3, 10);
 
         scene.Drag(3, 10, Point.up);
 
@@ -206,7 +206,7 @@ public class RuleTests
         Assert.Equal(Block.State.Stable, colourClear.eState);
 
         scene.Gems(Third, (3, 10), (4, 10));
-        Block breaking = scene.At(3, 10), stacked = scene.At(4, 10);
+        Block breaking = scene.BlockAt(3, 10), stacked = scene.BlockAt(4, 10);
         breaking.SetState(Block.State.Breaking_Stage1);
         Tile.DamageBlockOn(source, TileOf(breaking), 0);
         Assert.Equal(Block.State.Breaking_Stage1, breaking.eState);
@@ -222,7 +222,7 @@ public class RuleTests
     {
         GameScene scene = Start();
         scene.Gems(Third, (3, 9));
-        Assert.Throws<Exception>(() => Powerup.Powerup_Trigger(scene.At(3, 9), null, Powerup_List.AoE_3));
+        Assert.Throws<Exception>(() => Powerup.Powerup_Trigger(scene.BlockAt(3, 9), null, Powerup_List.AoE_3));
 
         Block single = scene.PowerUp(3, 9, Powerup_List.Line_SingleOrthogonal);
         Assert.Throws<NotImplementedException>(() => Powerup.Powerup_Trigger(single, null, Powerup_List.Line_SingleOrthogonal));

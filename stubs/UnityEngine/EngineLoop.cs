@@ -9,7 +9,7 @@ namespace UnityEngine
     public static class EngineLoop
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
-        static readonly Dictionary<string, MethodInfo> messages = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
         public static int frameCount { get; private set; }
 
@@ -108,11 +108,10 @@ namespace UnityEngine
 
         static MethodInfo Find(Type type, string message)
         {
-            string key = type.FullName + "." + message;
-            if (messages.TryGetValue(key, out MethodInfo found)) return found;
+            if (messages.TryGetValue((type, message), out MethodInfo found)) return found;
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
                 found = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-            messages[key] = found;
+            messages[(type, message)] = found;
             return found;
         }
 
