@@ -235,9 +235,4 @@ public class JobTests
         scene.Drag(3, 10, Point.up);
         Assert.True(reused.seen);
     }
-
-    public static IEnumerable<Tile> Tiles(GameScene scene)
-    {
-        return scene.match3.board.Cast<Tile>();
-    }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -31,6 +33,11 @@ static class Play
         scene.RunUntilStable();
         Assert.Equal(Match3.BoardState.Stable, scene.match3.eBoardState);
         return scene;
+    }
+
+    public static IEnumerable<Tile> Tiles(GameScene scene)
+    {
+        return scene.match3.board.Cast<Tile>();
     }
 
     public static void Gems(this GameScene scene, int param, params (int x, int y)[] tiles)

@@ -32,7 +32,7 @@ public class RuleTests
         {
             GameScene scene = new GameScene(GameRules.GameMode.Standard_Action, false);
             scene.RunFrames(1);
-            if (!layouts.Add(string.Concat(JobTests.Tiles(scene).Select(t => t.eTileType.ToString()[0])))) continue;
+            if (!layouts.Add(string.Concat(Tiles(scene).Select(t => t.eTileType.ToString()[0])))) continue;
             scene.RunUntilStable();
             Assert.Equal(Match3.BoardState.Stable, scene.match3.eBoardState);
             Assert.All(scene.Grid(), row => Assert.DoesNotContain('-', row));
