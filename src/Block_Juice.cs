@@ -27,7 +27,7 @@ public class Block_Juice : MonoBehaviour
     [Header("Settings - Squash and Stretch")]
     [SerializeField]
     [Tooltip("Width Squeeze, Height Squeeze, Duration")]
-    Vector3 landSquashSettings;
+    Vector3 landSquashSettings = new Vector3(1.2f, 0.8f, 0.2f);
 
     [SerializeField]
     float landDrop = 1f;

@@ -1285,6 +1285,7 @@ public class Match3 : MonoBehaviour
         {
             case "x":
             case "s":
+            case "S":
                 return "x";
             case ".":
                 return " ";

@@ -219,12 +219,14 @@ public class JobTests
         scene.Gems(Lone, (1, 9), (2, 9), (3, 10));
         scene.Gems(Other, (3, 9));
         Block_Juice above = scene.BlockAt(1, 8).GetComponent<Block_Juice>();
-        Seen squashed = Watch(() => above.landSqueezing);
+        Transform image = scene.BlockAt(1, 8).img.transform;
+        Seen squashed = Watch(() => above.landSqueezing && image.localScale.x > 1 && image.localScale.y < 1);
         scene.Drag(3, 10, Point.up);
         scene.RunFrames(120);
 
         var destroyed = (List<Block_Destroyed>)typeof(Match3).GetField("destroyed", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scene.match3);
         Assert.True(squashed.seen);
+        Assert.Equal(Vector3.one, image.localScale);
         Assert.NotEmpty(destroyed);
         Assert.All(destroyed, d => Assert.False(d.falling || d.gameObject.activeSelf));
 

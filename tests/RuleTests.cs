@@ -36,6 +36,9 @@ public class RuleTests
             scene.RunUntilStable();
             Assert.Equal(Match3.BoardState.Stable, scene.match3.eBoardState);
             Assert.All(scene.Grid(), row => Assert.DoesNotContain('-', row));
+            // TallThin's spawner of list 1 walls the tile below it as its mirror of list 0 does.
+            if (scene.match3.getTileAtPoint(6, 0) is Tile_Spawner { indexOfBlockList: 1 })
+                Assert.Same(scene.match3.getTileAtPoint(1, 1).img.sprite, scene.match3.getTileAtPoint(6, 1).img.sprite);
         }
         Assert.Equal(4, layouts.Count);
     }
