@@ -218,8 +218,9 @@ public class JobTests
         GameScene scene = Start();
         scene.Gems(Lone, (1, 9), (2, 9), (3, 10));
         scene.Gems(Other, (3, 9));
-        Block_Juice above = scene.BlockAt(1, 8).GetComponent<Block_Juice>();
-        Transform image = scene.BlockAt(1, 8).img.transform;
+        Block landing = scene.BlockAt(1, 8);
+        Block_Juice above = landing.GetComponent<Block_Juice>();
+        Transform image = landing.img.transform;
         Seen squashed = Watch(() => above.landSqueezing && image.localScale.x > 1 && image.localScale.y < 1);
         scene.Drag(3, 10, Point.up);
         scene.RunFrames(120);
