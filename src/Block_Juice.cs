@@ -131,9 +131,7 @@ public class Block_Juice : MonoBehaviour
             // frame; only the stretch uses the seconds argument.
             t += Time.deltaTime / 0.01f;
             oBlock.img.transform.localScale = Vector3.Lerp(originalSize, newSize, t);
-            // Adds to the position each frame rather than setting it, so the offset builds up over
-            // the loop.
-            oBlock.img.transform.localPosition += Vector3.Lerp(originalPosition, newPosition, t);
+            oBlock.img.transform.localPosition = Vector3.Lerp(originalPosition, newPosition, t);
             yield return null;
         }
 
@@ -143,7 +141,7 @@ public class Block_Juice : MonoBehaviour
         {
             t += Time.deltaTime / seconds;
             oBlock.img.transform.localScale = Vector3.Lerp(newSize, originalSize, t);
-            oBlock.img.transform.localPosition += Vector3.Lerp(newPosition, originalPosition, t);
+            oBlock.img.transform.localPosition = Vector3.Lerp(newPosition, originalPosition, t);
             yield return null;
         }
 

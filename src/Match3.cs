@@ -749,6 +749,7 @@ public class Match3 : MonoBehaviour
             Boolean bBreakOccuring = false;
             thisSet = getFlipped(piece.referenceBlock);
             bNoOtherFlippedPiece = thisSet == null;
+            if (!bNoOtherFlippedPiece) other = thisSet.getOtherBlock(piece.referenceBlock);
 
             match = new Tile_Match_Master();
             offmatch = new Tile_Match_Master();
@@ -758,7 +759,6 @@ public class Match3 : MonoBehaviour
             // found from the main tile.
             if (!bNoOtherFlippedPiece && !thisSet.isAtLeastOneBreak.HasValue && !thisSet.MainSwap.referenceBlock.isBlockMatchTo(thisSet.OffSwap.referenceBlock))
             {
-                other = thisSet.getOtherBlock(piece.referenceBlock);
                 isConnected_v2(getTileAtPoint(other.referenceBlock.boardPosition), offmatch, true);
             }
 

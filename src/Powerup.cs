@@ -1069,13 +1069,14 @@ public class Powerup
                 oMixResult.result_Delay = powerUseThisFrame;
         }
 
-        // The offset here starts from the tile chosen for result2, not the original primary tile.
+        // The offset here starts from the tile chosen for result2, not the original primary tile,
+        // so it steps two to land on the other side of the primary.
         if (oMixResult.result3 != Powerup_List.None)
         {
             if (oMixResult.Offset2And3_horizonally)
-                tilePrimary = Match3.m3w.getTileAtPoint(tilePrimary.blockOnTile.boardPosition.x + 1, tilePrimary.blockOnTile.boardPosition.y);
+                tilePrimary = Match3.m3w.getTileAtPoint(tilePrimary.blockOnTile.boardPosition.x + 2, tilePrimary.blockOnTile.boardPosition.y);
             else if (oMixResult.Offset2And3_vertically)
-                tilePrimary = Match3.m3w.getTileAtPoint(tilePrimary.blockOnTile.boardPosition.x, tilePrimary.blockOnTile.boardPosition.y + 1);
+                tilePrimary = Match3.m3w.getTileAtPoint(tilePrimary.blockOnTile.boardPosition.x, tilePrimary.blockOnTile.boardPosition.y + 2);
             powerUseThisFrame = Internal_Powerup_Trigger(tilePrimary, tileSecondary, oMixResult.result3);
             if (oMixResult.result_Delay < powerUseThisFrame)
                 oMixResult.result_Delay = powerUseThisFrame;
@@ -1572,13 +1573,14 @@ public class Powerup
                 if (tileSecondary != null && tileSecondary.blockOnTile != null)
                 {
                     // A secondary in a different column gives a row, and one in the same column
-                    // gives a column. This effect has no random or default direction.
+                    // gives a column.
                     if (tileSecondary.boardPosition.x - tilePowerOrigin.boardPosition.x != 0)
                         return Internal_Powerup_Trigger(tilePowerOrigin, tileSecondary, Powerup_List.Line_Horizonal);
                     else
                         return Internal_Powerup_Trigger(tilePowerOrigin, tileSecondary, Powerup_List.Line_Vertical);
                 }
-                break;
+                //there is no secondary to aim at, so the line is picked at random.
+                return Internal_Powerup_Trigger(tilePowerOrigin, tileSecondary, Match3.m3w.random.Next(1, 3) == 1 ? Powerup_List.Line_Vertical : Powerup_List.Line_Horizonal);
             case Powerup_List.Line_Vertical:
                 // Spans a full height above and below, so the whole column is cleared from any
                 // row.
@@ -1613,8 +1615,7 @@ public class Powerup
                 throw new System.NotImplementedException("Powerup_Trigger, Not found");
 
         }
-        // Every effect must return from its case. A case that breaks, such as
-        // Line_SingleOrthogonal without a usable secondary, ends here with an exception.
+        // Every effect must return from its case. A case that breaks ends here with an exception.
         throw new System.NotImplementedException("Powerup_Trigger, fell out of switch. This probably means that a new powerup broke in case instead of returning in case.");
     }
 }

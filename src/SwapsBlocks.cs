@@ -90,10 +90,14 @@ public class SwappingBlocks : MonoBehaviour
         if (!Moving.IsSameReference())
             return;
 
-        if (Match3.m3w.oGameRules.SwapsRequireStableBoard && Match3.m3w.eBoardState == Match3.BoardState.Stable)
+        // When swaps need a stable board and it is not, the pieces go home and a release makes no
+        // swap.
+        if (Match3.m3w.oGameRules.SwapsRequireStableBoard && Match3.m3w.eBoardState != Match3.BoardState.Stable)
         {
             Match3.m3w.MoveVisualOfPiece(Moving.referenceBlock);
             Match3.m3w.MoveVisualOfPiece(LastTarget.referenceBlock);
+            targetIndex = Point.clone(Moving.referenceBlock.boardPosition);
+            return;
         }
 
         // Screen-pixel distance from where the drag began.
@@ -159,7 +163,7 @@ public class SwappingBlocks : MonoBehaviour
         // The drag preview is refused when the moving block can't swap, when the target is empty
         // but solo swaps are off, or when the target block can't swap.
         if (!Moving.referenceBlock.isSwappableState ||
-            !(Match3.m3w.oGameRules.SoloSwapsValid || targetTile?.blockOnTile == null) || (targetTile?.blockOnTile != null && !targetTile.blockOnTile.isSwappableState))
+            !(Match3.m3w.oGameRules.SoloSwapsValid || targetTile?.blockOnTile != null) || (targetTile?.blockOnTile != null && !targetTile.blockOnTile.isSwappableState))
         {
             //this move can't be dragged, keep the pieces in their places.
             if (targetTile?.blockOnTile == null)

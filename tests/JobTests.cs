@@ -95,11 +95,13 @@ public class JobTests
         scene.Gems(Other, (3, 9));
         scene.Gems(Third, (3, 10));
         Block moved = scene.BlockAt(3, 10);
+        Vector2 halfway = moved.BlockTargetRestPosition + new Vector2(0, 16);
+        Seen previewed = Watch(() => moved.BlockTargetRestPosition.Equals(halfway));
         Seen back = Watch(() => moved.eState == Block.State.SwappingBack);
 
         scene.Drag(3, 10, Point.up);
 
-        Assert.True(back.seen);
+        Assert.True(previewed.seen && back.seen);
         Assert.Same(moved, scene.BlockAt(3, 10));
         Assert.Equal(Other, scene.BlockAt(3, 9).Param);
     }
@@ -178,6 +180,17 @@ public class JobTests
         Seen crossBroke = Watch(() => inRow.eState == Block.State.Breaking_Stage1 && inCol.eState == Block.State.Breaking_Stage1);
         scene.Drag(3, 10, Point.up);
         Assert.True(crossBroke.seen);
+
+        // Two like directional lines fire three: on the primary's row and on the rows either side.
+        scene = Start();
+        scene.PowerUp(3, 9, Powerup_List.Directional_Line_Left);
+        scene.PowerUp(3, 10, Powerup_List.Directional_Line_Left);
+        scene.Gems(Third, (1, 8), (1, 10));
+        Block above = scene.BlockAt(1, 8), below = scene.BlockAt(1, 10);
+        Seen aboveBroke = Watch(() => above.eState == Block.State.Breaking_Stage1);
+        Seen belowBroke = Watch(() => below.eState == Block.State.Breaking_Stage1);
+        scene.Drag(3, 10, Point.up);
+        Assert.True(aboveBroke.seen && belowBroke.seen);
     }
 
     [Fact]
@@ -228,6 +241,7 @@ public class JobTests
         var destroyed = (List<Block_Destroyed>)typeof(Match3).GetField("destroyed", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scene.match3);
         Assert.True(squashed.seen);
         Assert.Equal(Vector3.one, image.localScale);
+        Assert.Equal(Vector3.zero, image.localPosition);
         Assert.NotEmpty(destroyed);
         Assert.All(destroyed, d => Assert.False(d.falling || d.gameObject.activeSelf));
 

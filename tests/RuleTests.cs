@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using static Play;
 using static Powerup;
@@ -105,6 +107,41 @@ public class RuleTests
         scene.RunUntilStable();
         scene.Click(3, 9);
         Assert.Same(scene.BlockAt(3, 9), SwappingBlocks.currentSwap.LastMoving.referenceBlock);
+
+        // A drag held while a blast unsettles the board is neither previewed nor made.
+        scene.PowerUp(1, 9, Powerup_List.Line_Vertical);
+        scene.Click(1, 9);
+        scene.Click(1, 9);
+        scene.RunFrames(1);
+        Block held = scene.BlockAt(5, 10);
+        Vector2 rest = held.BlockTargetRestPosition;
+        Seen unstable = Watch(() => scene.match3.eBoardState != Match3.BoardState.Stable);
+        Seen swapped = Watch(() => held.eState == Block.State.SwappingForward);
+        Input.mousePosition = rest;
+        held.OnPointerDown(new PointerEventData());
+        Input.mousePosition = rest + new Vector2(0, 64);
+        scene.RunFrames(40);
+        Assert.True(unstable.seen);
+        Assert.Equal(rest, held.BlockTargetRestPosition);
+        scene.BlockAt(5, 9).OnPointerEnter(new PointerEventData());
+        held.OnPointerUp(new PointerEventData());
+        scene.RunUntilStable();
+        Assert.False(swapped.seen);
+    }
+
+    [Fact]
+    public void SwapsThatEndInOneFrameEachGoBackToTheirOwnTiles()
+    {
+        GameScene scene = Start();
+        scene.Gems(Other, (1, 9), (1, 10));
+        scene.Gems(Third, (5, 9), (5, 10));
+        Block[] blocks = { scene.BlockAt(1, 9), scene.BlockAt(1, 10), scene.BlockAt(5, 9), scene.BlockAt(5, 10) };
+
+        SwappingBlocks.FlipPieces(new Point(1, 10), new Point(1, 9), true);
+        SwappingBlocks.FlipPieces(new Point(5, 10), new Point(5, 9), true);
+        scene.RunUntilStable();
+
+        Assert.Equal(blocks, new[] { scene.BlockAt(1, 9), scene.BlockAt(1, 10), scene.BlockAt(5, 9), scene.BlockAt(5, 10) });
     }
 
     [Fact]
@@ -221,14 +258,18 @@ public class RuleTests
     }
 
     [Fact]
-    public void PowerupTriggerRefusesAGemAndALineThatHasNoDirection()
+    public void PowerupTriggerRefusesAGemAndFiresALoneSingleLineAtRandom()
     {
         GameScene scene = Start();
         scene.Gems(Third, (3, 9));
         Assert.Throws<Exception>(() => Powerup.Powerup_Trigger(scene.BlockAt(3, 9), null, Powerup_List.AoE_3));
 
         Block single = scene.PowerUp(3, 9, Powerup_List.Line_SingleOrthogonal);
-        Assert.Throws<NotImplementedException>(() => Powerup.Powerup_Trigger(single, null, Powerup_List.Line_SingleOrthogonal));
+        Block inColumn = scene.BlockAt(3, 10), inRow = scene.BlockAt(4, 9);
+        scene.match3.random = new Scripted(1);
+        Powerup.Powerup_Trigger(single, null, Powerup_List.Line_SingleOrthogonal);
+        Assert.Equal(Block.State.Damage, inColumn.eState);
+        Assert.NotEqual(Block.State.Damage, inRow.eState);
     }
 
     [Fact]
