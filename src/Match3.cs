@@ -1185,11 +1185,11 @@ public class Match3 : MonoBehaviour
                         break;
                     case 'x':
                         board[x, y] = Instantiate(tileSlot_Blocker, tileBoard).GetComponent<Tile_Blocker>();
-                        board[x, y].Initialize(Tile.TileType.Blocker, (random.Next(0, 1) == 1 ? 1 : -1), new Point(x, y));
+                        board[x, y].Initialize(Tile.TileType.Blocker, (random.Next(0, 2) == 1 ? 1 : -1), new Point(x, y));
                         break;
                     default:
                         board[x, y] = Instantiate(tileSlot, tileBoard).GetComponent<Tile>();
-                        board[x, y].Initialize(Tile.TileType.Blocker, (random.Next(0, 1) == 1 ? 1 : -1), new Point(x, y));
+                        board[x, y].Initialize(Tile.TileType.Blocker, (random.Next(0, 2) == 1 ? 1 : -1), new Point(x, y));
                         break;
                 }
 

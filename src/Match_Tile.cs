@@ -139,6 +139,7 @@ public class Tile_Match_Master
 				iMaxV = 0;
 				iBreakCount = 0;
 				Largest = null;
+				HandleCase4Block_done = false;
 
 				foreach (Tile_Match_Group x in oaMatchGroup)
 				{
@@ -161,7 +162,7 @@ public class Tile_Match_Master
 					iBreakCount++;
 					// A 2x2 square counts as size 4; a later plain group of exactly 4 replaces it,
 					// so a four-line wins over a square.
-					if ((x.isBlock == false & iMaxV < x.connected.Count) || (HandleCase4Block_done == true && x.connected.Count == 4))
+					if ((x.isBlock == false & iMaxV < x.connected.Count) || (HandleCase4Block_done == true && x.isBlock == false && x.connected.Count == 4))
 					{
 						iMaxV = x.connected.Count;
 						Largest = x;

@@ -694,7 +694,7 @@ public class Powerup
                         // AoE_7 now with an AoE_5 follow-up.
                         return new Powerup_MixResult { result1 = Powerup_List.AoE_7, result2 = Powerup_List.None, result3 = Powerup_List.None, result_Delay = Powerup_List.AoE_5 };
                     case Powerup_List.Line_Diagonal_3:
-                        return new Powerup_MixResult { result1 = Powerup_List.Line_Orthogonal_3, result2 = Powerup_List.None, result3 = Powerup_List.None, result_Delay = Powerup_List.None };
+                        return new Powerup_MixResult { result1 = Powerup_List.Line_Diagonal_3, result2 = Powerup_List.None, result3 = Powerup_List.None, result_Delay = Powerup_List.None };
                     case Powerup_List.Line_Orthogonal_3:
                         return new Powerup_MixResult { result1 = Powerup_List.Line_Orthogonal_3, result2 = Powerup_List.None, result3 = Powerup_List.None, result_Delay = Powerup_List.None };
                     case Powerup_List.AoE_7:
