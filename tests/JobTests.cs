@@ -171,26 +171,22 @@ public class JobTests
         scene.Drag(3, 10, Point.up);
         Assert.True(farBroke.seen);
 
-        // Two power-ups swapped together fire what Powerup_Combine makes of them: a row and a column.
-        scene = Start();
-        scene.PowerUp(3, 9, Powerup_List.Line_Vertical);
-        scene.PowerUp(3, 10, Powerup_List.Line_Horizonal);
-        scene.Gems(Third, (6, 9), (3, 6));
-        Block inRow = scene.BlockAt(6, 9), inCol = scene.BlockAt(3, 6);
-        Seen crossBroke = Watch(() => inRow.eState == Block.State.Breaking_Stage1 && inCol.eState == Block.State.Breaking_Stage1);
-        scene.Drag(3, 10, Point.up);
-        Assert.True(crossBroke.seen);
-
+        // Two power-ups swapped together fire what Powerup_Combine makes of them, seen as two gems breaking.
+        bool SwappedTogetherBreak(Powerup_List top, Powerup_List bottom, (int x, int y) one, (int x, int y) two)
+        {
+            scene = Start();
+            scene.PowerUp(3, 9, top);
+            scene.PowerUp(3, 10, bottom);
+            scene.Gems(Third, one, two);
+            Block first = scene.BlockAt(one.x, one.y), second = scene.BlockAt(two.x, two.y);
+            Seen broke = Watch(() => first.eState == Block.State.Breaking_Stage1 && second.eState == Block.State.Breaking_Stage1);
+            scene.Drag(3, 10, Point.up);
+            return broke.seen;
+        }
+        // A row and a column.
+        Assert.True(SwappedTogetherBreak(Powerup_List.Line_Vertical, Powerup_List.Line_Horizonal, (6, 9), (3, 6)));
         // Two like directional lines fire three: on the primary's row and on the rows either side.
-        scene = Start();
-        scene.PowerUp(3, 9, Powerup_List.Directional_Line_Left);
-        scene.PowerUp(3, 10, Powerup_List.Directional_Line_Left);
-        scene.Gems(Third, (1, 8), (1, 10));
-        Block above = scene.BlockAt(1, 8), below = scene.BlockAt(1, 10);
-        Seen aboveBroke = Watch(() => above.eState == Block.State.Breaking_Stage1);
-        Seen belowBroke = Watch(() => below.eState == Block.State.Breaking_Stage1);
-        scene.Drag(3, 10, Point.up);
-        Assert.True(aboveBroke.seen && belowBroke.seen);
+        Assert.True(SwappedTogetherBreak(Powerup_List.Directional_Line_Left, Powerup_List.Directional_Line_Left, (1, 8), (1, 10)));
     }
 
     [Fact]
