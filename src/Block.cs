@@ -227,7 +227,7 @@ public partial class Block : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
     public bool isAbleToTravelToNextBlock_Distance {
         get
         {
-            if (Vector3.Distance((Vector3)BlockDisplayedPosition.anchoredPosition, (Vector3)BlockTargetRestPosition) > DistanceFromSettlingBeforeBlockCanBeTakenToNewTile) return false;
+            if (Vector3.Distance(BlockDisplayedPosition.anchoredPosition, BlockTargetRestPosition) > DistanceFromSettlingBeforeBlockCanBeTakenToNewTile) return false;
             return true;
         } //get;
     } //isAbleToTravelToNextBlock_Distance;
@@ -475,7 +475,7 @@ public partial class Block : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
                                 Powerup.Powerup_Trigger(Match3.m3w.getTileAtPoint(boardPosition), null, (Powerup.Powerup_List)Param);
                             } else SetState(State.Falling);
                             break;
-                        default: ; SetState(State.Breaking_Stage1); break;
+                        default: SetState(State.Breaking_Stage1); break;
                     } //eType
                     break;
                 case State.Destroyed:
@@ -618,7 +618,7 @@ public partial class Block : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
     /// </summary>
     public bool UpdatePiecePosition_Minor()
     {
-        if (Vector3.Distance((Vector3)BlockDisplayedPosition.anchoredPosition, (Vector3)BlockTargetRestPosition) > 1.0f)
+        if (Vector3.Distance(BlockDisplayedPosition.anchoredPosition, BlockTargetRestPosition) > 1.0f)
         {
             MoveBlockToward(BlockTargetRestPosition);
             return true;
@@ -635,7 +635,7 @@ public partial class Block : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
     public bool UpdatePiecePosition ()
     {
         //Moving towards target...
-        if (Vector3.Distance((Vector3)BlockDisplayedPosition.anchoredPosition, (Vector3)BlockTargetRestPosition) > 1.0f)
+        if (Vector3.Distance(BlockDisplayedPosition.anchoredPosition, BlockTargetRestPosition) > 1.0f)
         {
             switch (eState) {
                 case State.Stable:
@@ -728,7 +728,7 @@ public partial class Block : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
 
     private void Initialize_Common(Point p, Block_Identity blockIdentity)
     {
-        img = GetComponent<UnityEngine.UI.Image>();
+        img = GetComponent<Image>();
         BlockDisplayedPosition = GetComponent<RectTransform>();
         eType = blockIdentity.eType;
         Param = blockIdentity.Param;
@@ -748,7 +748,7 @@ public partial class Block : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
     {
         // Each tile is 64 units and the anchor is its centre, with y growing downward. Tile (2,3)
         // rests at (160,-224).
-        BlockTargetRestPosition = new Vector2( (float)(32 + 64 * boardPosition.x),  (float)(-32 - 64 * boardPosition.y) );
+        BlockTargetRestPosition = new Vector2( 32 + 64 * boardPosition.x,  -32 - 64 * boardPosition.y );
     } //ResetPosition
 
     public void MoveBlockToward(Vector2 move) {
@@ -858,7 +858,7 @@ public partial class Block : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
     public void ActivateBlock() {
         switch (eType)
         {
-            case Type.PowerUp: Powerup.Powerup_Trigger(this, (Block)null, (Powerup.Powerup_List)Param); break;
+            case Type.PowerUp: Powerup.Powerup_Trigger(this, null, (Powerup.Powerup_List)Param); break;
         }
     } //ActivateBlock;
 
@@ -880,7 +880,7 @@ public partial class Block : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
         }
     } //GetGemNameFromValue;
 
-    public UnityEngine.Sprite GetBlockImageAsset()
+    public Sprite GetBlockImageAsset()
     {
         return GetBlockIdentity().GetBlockImageAsset();
     }
@@ -924,7 +924,7 @@ public partial class Block : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
         s.Append("\nTimer: ");
         s.Append(CurrentTimer);
         s.Append("\nDistance: ");
-        s.Append(Vector3.Distance((Vector3)BlockDisplayedPosition.anchoredPosition, (Vector3)BlockTargetRestPosition));
+        s.Append(Vector3.Distance(BlockDisplayedPosition.anchoredPosition, BlockTargetRestPosition));
         s.Append("\nLoc: ");
         s.Append(BlockDisplayedPosition.anchoredPosition.ToString());
         s.Append("\nTarget: ");

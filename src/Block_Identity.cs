@@ -84,7 +84,7 @@ public class Block_Identity
     {
         JObject jo = new JObject
         {
-            { "Type", (eType).ToString() },
+            { "Type", eType.ToString() },
             { "Param", Param }
         };
 

@@ -32,7 +32,7 @@ public class GameRules : MonoBehaviour
     public static float PowerupDelayUnits = 0.025f;
 
     //STATE VAR
-    Newtonsoft.Json.Linq.JObject lastState;
+    JObject lastState;
 
     //Current mode type
     GameMode _ActiveMode;

@@ -178,7 +178,6 @@ public class Match3 : MonoBehaviour
         random = new System.Random(sSeed.GetHashCode());
 
         Boolean?[,] baHasFlow;
-        Boolean bPassed = false, bFailed = false;
         // Random.Next excludes its upper bound and starts at 1, so the level is chosen from the
         // enum entries after Simple. Simple, at index 0, is never picked.
         eLevel = (DebugLevel)random.Next(1, Enum.GetNames(typeof(DebugLevel)).Length);
@@ -405,7 +404,6 @@ public class Match3 : MonoBehaviour
     Boolean?[,] BakeSlideFlows()
     {
         Boolean?[,] baHasFlow = new Boolean?[width, height];
-        Boolean bLeftHasFlow, bRightHasFlow;
         for (int y = 0; y < height; y++)
             for (int x = 0; x < width; x++)
             {
@@ -538,11 +536,11 @@ public class Match3 : MonoBehaviour
                                 // stops at the first cell that is already decided or at a blocker.
                                 if (board[x, y].eSlide == Tile.SlideType.Neither)
                                 {
-                                    baHasFlow[x, y] = new bool?(false);
+                                    baHasFlow[x, y] = false;
                                 }
                                 else
                                 {
-                                    baHasFlow[x, y] = new bool?(true);
+                                    baHasFlow[x, y] = true;
                                     BakeSlideFlows_SetBelowToNeither(x, y + 1, ref baHasFlow);
                                 }
 
@@ -594,7 +592,7 @@ public class Match3 : MonoBehaviour
                     if (((Tile_Blocker)board[x, y]).Portal_Exit != null)
                     {
                         BakeSlideFlows_SetBelowToNeither(((Tile_Blocker)board[x, y]).Portal_Exit, ref baHasFlow);
-                        baHasFlow[((Tile_Blocker)board[x, y]).Portal_Exit.boardPosition.x, ((Tile_Blocker)board[x, y]).Portal_Exit.boardPosition.y] = new Boolean?(true);
+                        baHasFlow[((Tile_Blocker)board[x, y]).Portal_Exit.boardPosition.x, ((Tile_Blocker)board[x, y]).Portal_Exit.boardPosition.y] = true;
                     }
                     return;
                 case Tile.TileType.Spawner:
@@ -615,7 +613,7 @@ public class Match3 : MonoBehaviour
     /// </summary>
     Boolean? BakeSlideFlows_GetHasFlow(Tile t, Boolean?[,] baHasFlow)
     {
-        if (t == null) return new Boolean?(false);
+        if (t == null) return false;
         return baHasFlow[t.boardPosition.x, t.boardPosition.y];
     }
 
@@ -627,7 +625,6 @@ public class Match3 : MonoBehaviour
     /// </summary>
     void Update()
     {
-        Boolean bAllowSwap = true;
         sbDebug = new StringBuilder();
 
         #region Performance Highlights
@@ -644,7 +641,7 @@ public class Match3 : MonoBehaviour
         else
         {
             //This code will break if you set your m_refreshTime to 0, which makes no sense.
-            m_lastFramerate = (float)m_frameCounter / m_timeCounter;
+            m_lastFramerate = m_frameCounter / m_timeCounter;
             m_frameCounter = 0;
             m_timeCounter = 0.0f;
         }
@@ -775,7 +772,7 @@ public class Match3 : MonoBehaviour
                 // again.
                 if (!bNoOtherFlippedPiece && !thisSet.isAtLeastOneBreak.HasValue)
                 {
-                    thisSet.isAtLeastOneBreak = new bool?(false);
+                    thisSet.isAtLeastOneBreak = false;
                     SwappingBlocks.FlipPieces(piece.referenceBlock.boardPosition, other.referenceBlock.boardPosition, false);
                 }
             }
@@ -833,7 +830,7 @@ public class Match3 : MonoBehaviour
                     continue;
                 }
 
-                if (!bNoOtherFlippedPiece) thisSet.isAtLeastOneBreak = new bool?(true);
+                if (!bNoOtherFlippedPiece) thisSet.isAtLeastOneBreak = true;
             }
 
             //Update pieces will be forced to realize all blocks must be stable and
@@ -1030,7 +1027,7 @@ public class Match3 : MonoBehaviour
         //We want to wait and use this later so ApplyGravityToMatrix has a deterministic order in some logic.
         foreach (Tile oTileToProcessAsSlideTo in oaSlideToList)
         {
-            ApplyGravityResult oRecursionResults = ApplyGravityToBoard(oTileToProcessAsSlideTo.boardPosition.x
+            ApplyGravityToBoard(oTileToProcessAsSlideTo.boardPosition.x
                 , oTileToProcessAsSlideTo.boardPosition.y);
         }
         oaSlideToList.Clear();
@@ -1390,9 +1387,8 @@ public class Match3 : MonoBehaviour
         if (piece == null)
         {
             GameObject p = Instantiate(destroyedBlock, destroyedBoard);
-            Block_Destroyed oPiece = p.GetComponent<Block_Destroyed>();
-            piece = oPiece;
-            destroyed.Add(oPiece);
+            piece = p.GetComponent<Block_Destroyed>();
+            destroyed.Add(piece);
         }
         try
         {
@@ -1400,7 +1396,6 @@ public class Match3 : MonoBehaviour
         }
         catch
         {
-            bool bDebug = true;
         }
     }
     #endregion
@@ -1658,7 +1653,6 @@ public class Match3 : MonoBehaviour
                 {
                     case DebugBoardToString.SlidesAndState:
                         var oTileAndState = ToString_GetTile(m3w.board[x, y]);
-                        var oTileForSlide = ToString_GetSlide(m3w.board[x, y].eSlide);
                         oStinger.Append(oTileAndState);
                         break;
                     case DebugBoardToString.State:
