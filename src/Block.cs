@@ -829,17 +829,17 @@ public partial class Block : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
     public void OnPointerEnter(PointerEventData eventData)
     {
         {
-            bool b1 = false; bool b2 = false;
+            bool isBlockOnTile = false; bool isTileHighlighted = false;
             Tile t = Match3.m3w.getTileAtPoint(boardPosition);
             // The tile is highlighted only if this block is really the one on it and the tile is
             // not already listed. It goes in the first free slot, and is dropped if every slot is
             // full.
-            if (t != null) if (t.blockOnTile != null) if (t.blockOnTile.getURID() == this.getURID()) b1 = true;
+            if (t != null) if (t.blockOnTile != null) if (t.blockOnTile.getURID() == this.getURID()) isBlockOnTile = true;
             for (int i = 0; i < Match3.m3w.TileHighlightEmptyTile.Length; i++)
             {
-                if (Match3.m3w.TileHighlightEmptyTile[i] == t) {  b2 = true; break; }
+                if (Match3.m3w.TileHighlightEmptyTile[i] == t) {  isTileHighlighted = true; break; }
             }
-            if (b1 == true && b2 == false) {
+            if (isBlockOnTile == true && isTileHighlighted == false) {
                 for (int i = 0; i < Match3.m3w.TileHighlightEmptyTile.Length; i++)
                 {
                     if (Match3.m3w.TileHighlightEmptyTile[i] == null) {

@@ -750,13 +750,13 @@ public class Match3 : MonoBehaviour
 
             match = new Tile_Match_Master();
             offmatch = new Tile_Match_Master();
-            isConnected_v2(getTileAtPoint(piece.referenceBlock.boardPosition), match, true);
+            isConnected(getTileAtPoint(piece.referenceBlock.boardPosition), match, true);
             // The partner is only searched when this swap has no result yet and the two blocks
             // differ. Equal blocks swapped with each other give the same groups, which are already
             // found from the main tile.
             if (!bNoOtherFlippedPiece && !thisSet.isAtLeastOneBreak.HasValue && !thisSet.MainSwap.referenceBlock.isBlockMatchTo(thisSet.OffSwap.referenceBlock))
             {
-                isConnected_v2(getTileAtPoint(other.referenceBlock.boardPosition), offmatch, true);
+                isConnected(getTileAtPoint(other.referenceBlock.boardPosition), offmatch, true);
             }
 
             bPowerupAbilityTriggeredFromSelfSwap = !bNoOtherFlippedPiece && piece.referenceBlock.eType == Block.Type.PowerUp;
@@ -1314,7 +1314,7 @@ public class Match3 : MonoBehaviour
 
 
                 oMatchGroups = new Tile_Match_Master();
-                isConnected_v2(oTileSource, oMatchGroups, true);
+                isConnected(oTileSource, oMatchGroups, true);
                 // The search is rerun after every recolour because a new colour can complete a
                 // different line or square through this tile. The loop ends only when this tile
                 // belongs to no match group.
@@ -1330,7 +1330,7 @@ public class Match3 : MonoBehaviour
                     if (oGemListMasterIndexes.Count == 0) throw new System.Exception("InitializeBoard_MakeZeroMatches ran out of available options to swap a piece to for an initial stable board.");
 
                     oMatchGroups = new Tile_Match_Master();
-                    isConnected_v2(oTileSource, oMatchGroups, true);
+                    isConnected(oTileSource, oMatchGroups, true);
                 }
         }
     }
@@ -1403,7 +1403,7 @@ public class Match3 : MonoBehaviour
 
     #region board helper functions
     /// <param name="isMain">for debugging purposes</param>
-    private void isConnected_v2(Tile thisTile, Tile_Match_Master master, Boolean isMain)
+    private void isConnected(Tile thisTile, Tile_Match_Master master, Boolean isMain)
     {
         if (isMain)
         {
@@ -1532,7 +1532,7 @@ public class Match3 : MonoBehaviour
         {
             while (master.oaToSearch.Count > 0)
             {
-                isConnected_v2(master.oaToSearch.Dequeue(), master, false);
+                isConnected(master.oaToSearch.Dequeue(), master, false);
             }
         }
     }
@@ -1633,41 +1633,41 @@ public class Match3 : MonoBehaviour
     /// </summary>
     public override string ToString()
     {
-        StringBuilder oStinger = new StringBuilder();
+        StringBuilder sbBoard = new StringBuilder();
         DebugBoardToString toString = DebugBoardToString.State;
 
-        oStinger.Append("   ");
+        sbBoard.Append("   ");
         for (int x = 0; x < width; x++)
         {
-            oStinger.Append(x);
+            sbBoard.Append(x);
         }
-        oStinger.Append(Environment.NewLine);
+        sbBoard.Append(Environment.NewLine);
         for (int y = 0; y < height; y++)
         {
-            if (y < 10) oStinger.Append(" ");
-            oStinger.Append(y);
-            oStinger.Append(" ");
+            if (y < 10) sbBoard.Append(" ");
+            sbBoard.Append(y);
+            sbBoard.Append(" ");
             for (int x = 0; x < width; x++)
             {
                 switch (toString)
                 {
                     case DebugBoardToString.SlidesAndState:
                         var oTileAndState = ToString_GetTile(m3w.board[x, y]);
-                        oStinger.Append(oTileAndState);
+                        sbBoard.Append(oTileAndState);
                         break;
                     case DebugBoardToString.State:
-                        oStinger.Append(ToString_GetTile(m3w.board[x, y]));
+                        sbBoard.Append(ToString_GetTile(m3w.board[x, y]));
                         break;
                     default:
                         break;
                 }
 
             }
-            oStinger.Append(Environment.NewLine);
+            sbBoard.Append(Environment.NewLine);
         }
-        oStinger.Append(Environment.NewLine);
+        sbBoard.Append(Environment.NewLine);
 
-        return oStinger.ToString();
+        return sbBoard.ToString();
     }
 
     /// <summary>

@@ -141,38 +141,38 @@ public class Tile_Match_Master
 				Largest = null;
 				HandleCase4Block_done = false;
 
-				foreach (Tile_Match_Group x in oaMatchGroup)
+				foreach (Tile_Match_Group oGroup in oaMatchGroup)
 				{
-					if (x.isBreaking) continue;
+					if (oGroup.isBreaking) continue;
 					else
 					{
 						// A group sharing a cell with one already broken is a late break: it gets
 						// no power-up of its own and is broken after the loop.
-						foreach (Tile y in x.connected)
+						foreach (Tile oTile in oGroup.connected)
 						{
-							if (oaInfoBoard[y.boardPosition.x, y.boardPosition.y].isBreaking == true)
+							if (oaInfoBoard[oTile.boardPosition.x, oTile.boardPosition.y].isBreaking == true)
 							{
-								x.isBreaking = true;
-								x.isLateBreak = true;
+								oGroup.isBreaking = true;
+								oGroup.isLateBreak = true;
 							}
 						}
-						if (x.isLateBreak == true) continue;
+						if (oGroup.isLateBreak == true) continue;
 					}
 
 					iBreakCount++;
 					// A 2x2 square counts as size 4; a later plain group of exactly 4 replaces it,
 					// so a four-line wins over a square.
-					if ((x.isBlock == false & iMaxV < x.connected.Count) || (HandleCase4Block_done == true && x.isBlock == false && x.connected.Count == 4))
+					if ((oGroup.isBlock == false & iMaxV < oGroup.connected.Count) || (HandleCase4Block_done == true && oGroup.isBlock == false && oGroup.connected.Count == 4))
 					{
-						iMaxV = x.connected.Count;
-						Largest = x;
+						iMaxV = oGroup.connected.Count;
+						Largest = oGroup;
 						HandleCase4Block_done = false;
 					}
-					else if (x.isBlock == true && iMaxV < 4)
+					else if (oGroup.isBlock == true && iMaxV < 4)
 					{
 						iMaxV = 4;
 						HandleCase4Block_done = true;
-						Largest = x;
+						Largest = oGroup;
 					}
 				}
 				// Every group is broken or late, so the loop ends; each pass marks at least one
@@ -294,7 +294,7 @@ public class Tile_Match_Master
 		Tile TileForPlayerMove = null;
 		// The fallback target is the tile whose block moved last; a tile the player moved takes
 		// precedence, the most recent one winning.
-		Tile TileLeader2 = oaTileMatchGroup[0].connected[0];
+		Tile TileForLastMove = oaTileMatchGroup[0].connected[0];
 		foreach(Tile_Match_Group oTile_Group in oaTileMatchGroup)
 		{
 			if (oTile_Group.isBlock) bBlock_2by2 = true;
@@ -311,13 +311,13 @@ public class Tile_Match_Master
 			foreach (Tile oCurrentCandidate in oTile_Group.connected)
 			{
 				if (oCurrentCandidate.blockOnTile == null) continue;
-				TileLeader2 = CompareTilesForRecentlyMoved(TileLeader2, oCurrentCandidate, false);
+				TileForLastMove = CompareTilesForRecentlyMoved(TileForLastMove, oCurrentCandidate, false);
 				if (oCurrentCandidate.blockOnTile.LastMovedByPlayer > 0) TileForPlayerMove = CompareTilesForRecentlyMoved(TileForPlayerMove, oCurrentCandidate, true);
 			}
 		}
 
 		if (TileForPlayerMove != null) targetTile = TileForPlayerMove;
-		else targetTile = TileLeader2;
+		else targetTile = TileForLastMove;
 
 		//Check what is the length of the line.
 		if (iMax > 4)

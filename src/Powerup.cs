@@ -1493,8 +1493,8 @@ public class Powerup
                 // The larger board side as the limit lets the diagonal reach the corners from any
                 // origin. Both axes step by the same signed amount, and the delay grows with steps
                 // along the diagonal, not with Euclidean length.
-                int dialLeftUpLimit = Math.Max(Match3.m3w.height, Match3.m3w.width);
-                for (int cnt = -1 * dialLeftUpLimit; cnt < dialLeftUpLimit; cnt++)
+                int diagLeftUpLimit = Math.Max(Match3.m3w.height, Match3.m3w.width);
+                for (int cnt = -1 * diagLeftUpLimit; cnt < diagLeftUpLimit; cnt++)
                 {
                     delay = Math.Max(Math.Abs(cnt) - 1, 0) * GameRules.PowerupDelayUnits;
                     Tile.DamageBlockOnOffset(tilePowerOrigin, cnt, cnt, delay);
@@ -1504,8 +1504,8 @@ public class Powerup
             case Powerup_List.Line_Diagonal_LeftUp_3:
                 // For each diagonal step, three cells are hit: x - 1, x and x + 1 in the same row.
                 // The band is three cells wide horizontally, and all three fire together.
-                int dialLeftUpLimit3 = Math.Max(Match3.m3w.height, Match3.m3w.width);
-                for (int cnt = -1 * dialLeftUpLimit3; cnt < dialLeftUpLimit3; cnt++)
+                int diagLeftUpLimit3 = Math.Max(Match3.m3w.height, Match3.m3w.width);
+                for (int cnt = -1 * diagLeftUpLimit3; cnt < diagLeftUpLimit3; cnt++)
                 {
                     delay = Math.Max(Math.Abs(cnt) - 1, 0) * GameRules.PowerupDelayUnits;
                     Tile.DamageBlockOnOffset(tilePowerOrigin, cnt - 1, cnt, delay);
@@ -1517,8 +1517,8 @@ public class Powerup
             case Powerup_List.Line_Diagonal_RightUp:
                 // Uses opposite signs on the two axes, so this diagonal crosses the LeftUp one at
                 // the origin.
-                int dialRightUpLimit = Math.Max(Match3.m3w.height, Match3.m3w.width);
-                for (int cnt = -1 * dialRightUpLimit; cnt < dialRightUpLimit; cnt++)
+                int diagRightUpLimit = Math.Max(Match3.m3w.height, Match3.m3w.width);
+                for (int cnt = -1 * diagRightUpLimit; cnt < diagRightUpLimit; cnt++)
                 {
                     delay = Math.Max(Math.Abs(cnt) - 1, 0) * GameRules.PowerupDelayUnits;
                     Tile.DamageBlockOnOffset(tilePowerOrigin, cnt, -1 * cnt, delay);
@@ -1528,8 +1528,8 @@ public class Powerup
             case Powerup_List.Line_Diagonal_RightUp_3:
                 // The same three-wide band as Line_Diagonal_LeftUp_3, on the opposite-sign
                 // diagonal.
-                int dialRightUpLimit3 = Math.Max(Match3.m3w.height, Match3.m3w.width);
-                for (int cnt = -1 * dialRightUpLimit3; cnt < dialRightUpLimit3; cnt++)
+                int diagRightUpLimit3 = Math.Max(Match3.m3w.height, Match3.m3w.width);
+                for (int cnt = -1 * diagRightUpLimit3; cnt < diagRightUpLimit3; cnt++)
                 {
                     delay = Math.Max(Math.Abs(cnt) - 1, 0) * GameRules.PowerupDelayUnits;
                     Tile.DamageBlockOnOffset(tilePowerOrigin, cnt - 1, -1 * cnt, delay);
