@@ -1629,12 +1629,11 @@ public class Match3 : MonoBehaviour
 
     /// <summary>
     /// Debug dump of the board, with column numbers across the top and row numbers padded to two
-    /// characters. The local toString is fixed to State, so the slide view is never printed.
+    /// characters. boardToString is fixed to State, so the slide view is never printed.
     /// </summary>
     public override string ToString()
     {
         StringBuilder sbBoard = new StringBuilder();
-        DebugBoardToString toString = DebugBoardToString.State;
 
         sbBoard.Append("   ");
         for (int x = 0; x < width; x++)
@@ -1649,7 +1648,7 @@ public class Match3 : MonoBehaviour
             sbBoard.Append(" ");
             for (int x = 0; x < width; x++)
             {
-                switch (toString)
+                switch (boardToString)
                 {
                     case DebugBoardToString.SlidesAndState:
                         var oTileAndState = ToString_GetTile(m3w.board[x, y]);
