@@ -811,13 +811,13 @@ public class Match3 : MonoBehaviour
                     else if (piece.referenceBlock.eType == Block.Type.PowerUp)
                     {
                         powerupsToApply = Powerup.Powerup_Combine((Powerup.Powerup_List)piece.referenceBlock.Param, Powerup.Powerup_List.None);
-                        Powerup.Powerup_Trigger(piece.referenceBlock, thisSet.getOtherBlock(piece.referenceBlock).referenceBlock, powerupsToApply);
+                        Powerup.Powerup_Trigger(piece.referenceBlock, other.referenceBlock, powerupsToApply);
                     }
                     else if (other.referenceBlock.eType == Block.Type.PowerUp)
                     {
 
                         powerupsToApply = Powerup.Powerup_Combine((Powerup.Powerup_List)other.referenceBlock.Param, Powerup.Powerup_List.None);
-                        Powerup.Powerup_Trigger(other.referenceBlock, thisSet.getOtherBlock(other.referenceBlock).referenceBlock, powerupsToApply);
+                        Powerup.Powerup_Trigger(other.referenceBlock, piece.referenceBlock, powerupsToApply);
                     }
 
                     bBreakOccuring = true;
